@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace ThaiTripCountdown;
+
+public partial class App : Application
+{
+}
