@@ -84,19 +84,13 @@ public class SettingsStoreTests
         Assert.Equal("A LINE THAT RUNS WELL PAST THI", settings.CustomLine1);
     }
 
-    [Theory]
-    [InlineData(null)]
-    [InlineData("{ \"DisplayMode\": ")]
-    public void MissingOrBrokenFileGivesDefaults(string? json)
+    [Fact]
+    public void MissingOrBrokenFileGivesDefaults()
     {
-        var settings = json is null ? LoadMissing() : LoadFile(json);
+        var defaults = Json(SettingsStore.CreateDefaults());
 
-        Assert.Equal(Json(SettingsStore.CreateDefaults()), Json(settings));
-    }
-
-    private static SettingsModel LoadMissing()
-    {
         File.Delete(SettingsStore.FilePath);
-        return SettingsStore.Load();
+        Assert.Equal(defaults, Json(SettingsStore.Load()));
+        Assert.Equal(defaults, Json(LoadFile("{ \"DisplayMode\": ")));
     }
 }
