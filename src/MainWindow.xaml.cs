@@ -185,10 +185,8 @@ namespace ThaiTripCountdown
 
         private void ApplyLineFontSizes(double photoScale = 1.0)
         {
-            var line1Base = 17 * photoScale;
-            var line2Base = 15 * photoScale;
-            Line1Text.FontSize = FitFontSize(Line1Text.Text, line1Base);
-            Line2Text.FontSize = FitFontSize(Line2Text.Text, line2Base);
+            Line1Text.FontSize = FitFontSize(Line1Text.Text, 17 * photoScale);
+            Line2Text.FontSize = FitFontSize(Line2Text.Text, 15 * photoScale);
             MiniLine1Text.FontSize = FitFontSize(MiniLine1Text.Text, 12);
             MiniLine2Text.FontSize = FitFontSize(MiniLine2Text.Text, 10.5);
         }
