@@ -80,10 +80,10 @@ public partial class SettingsWindow : Window
     }
 
     private bool CustomSelected =>
-        string.Equals(((DestinationBox.SelectedItem as ComboBoxItem)?.Tag)?.ToString(), "custom", StringComparison.OrdinalIgnoreCase);
+        string.Equals((DestinationBox.SelectedItem as ComboBoxItem)?.Tag?.ToString(), "custom", StringComparison.OrdinalIgnoreCase);
 
     private bool NoTextSelected =>
-        string.Equals(((DestinationBox.SelectedItem as ComboBoxItem)?.Tag)?.ToString(), "notext", StringComparison.OrdinalIgnoreCase);
+        string.Equals((DestinationBox.SelectedItem as ComboBoxItem)?.Tag?.ToString(), "notext", StringComparison.OrdinalIgnoreCase);
 
     private void DestinationBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
