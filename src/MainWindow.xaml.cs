@@ -559,7 +559,6 @@ namespace ThaiTripCountdown
             }
         }
 
-
         private void VisitWebsite()
         {
             // Failure to open a browser is ignored so the widget keeps running.
@@ -580,7 +579,7 @@ namespace ThaiTripCountdown
 
         private void VisitWebsiteMenu_Click(object sender, RoutedEventArgs e)
         {
-          VisitWebsite();
+            VisitWebsite();
         }
 
         private void AboutMenu_Click(object sender, RoutedEventArgs e)
